@@ -110,6 +110,22 @@ namespace Jira
         static public string OutlookVersion = String.Empty;
         static public bool newResourcesFolderExists = false;
 
+        public object missing = Type.Missing;
+        public Outlook.Application m_Application;
+        System.Timers.Timer StartUpTimer;
+        System.Timers.Timer AutoUpdatetimer;
+        BackgroundWorker AutoUpdateworker;
+        /// <summary>
+        /// Set by the ribbon's onLoad callback.
+        /// </summary>
+        static public Office.IRibbonUI ribbon;
+
+        static Office.CommandBar menuBar;
+        static Office.CommandBarPopup newMenuBar;
+        static Office.CommandBarButton btncreatenew, btncreatefromEmail, btnCreateSubTask, btnComment, btnupdate, btnOpenIssue,
+            btnRemoveLinkIssue, btnsetup, btnprefrences, btncheckupdates, btngotojira, btnAbout;
+        static Office.CommandBarButton RCbuttonTwo, RCbtnComment, RCbuttonOne, RCbtnOpenIssue, RCbtnRemoveLinkIssue;
+
         Helpers h = new Helpers();
 
        
@@ -127,6 +143,29 @@ namespace Jira
         /// </summary>
         BackgroundWorker BGworkser = new BackgroundWorker();
         Outlook.Explorer currentExplorer = null;
+
+        /// <summary>
+        /// Starts the startup run on BGworkser shortly after Outlook starts, follows the explorer's
+        /// selection and the item context menu. The menu bar needs docpath and its Lang node, so it
+        /// is built on the UI thread once the startup run has finished.
+        /// </summary>
+        private void ThisAddIn_Startup(object sender, System.EventArgs e)
+        {
+            System.Threading.SynchronizationContext uiContext = System.Threading.SynchronizationContext.Current;
+            BGworkser.DoWork += lg;
+            BGworkser.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs o) => uiContext.Post(state =>
+            {
+                RemoveMenubar();
+                AddMenuBar();
+            }, null);
+            StartUpTimer = new System.Timers.Timer(1000);
+            StartUpTimer.Elapsed += new ElapsedEventHandler(StartUpTimer_Elapsed);
+            StartUpTimer.Start();
+
+            currentExplorer = Application.ActiveExplorer();
+            currentExplorer.SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(CurrentExplorer_Event);
+            Application.ItemContextMenuDisplay += new Outlook.ApplicationEvents_11_ItemContextMenuDisplayEventHandler(Application_ItemContextMenuDisplay);
+        }
 
         //INITIALIZE
         [DebuggerNonUserCode]

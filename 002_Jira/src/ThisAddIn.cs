@@ -208,6 +208,7 @@ namespace Jira
                        Office.MsoButtonStyle.msoButtonIconAndCaption;
                     btncreatenew.Caption = lang.get("addissuenew");
                     btncreatenew.Tag = "addissuenew";
+                    btncreatenew.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btncreatenew_Click);
                     btncreatenew.TooltipText = lang.get("addissuenew");
                     btncreatenew.Enabled = GetEnabled();
 
@@ -222,6 +223,8 @@ namespace Jira
                     btncreatefromEmail.Caption = lang.get("btnAddissuefromeamil");
 
                     btncreatefromEmail.Tag = "addissuefromemail";
+
+                    btncreatefromEmail.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btncreatefromEmail_Click);
                     btncreatefromEmail.TooltipText = lang.get("btnAddissuefromeamil");
                     btncreatefromEmail.Enabled = GetEnabled();
 
@@ -242,6 +245,8 @@ namespace Jira
                     btnCreateSubTask.Caption = xx;
 
                     btnCreateSubTask.Tag = "SubTask";
+
+                    btnCreateSubTask.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnCreateSubTask_Click);
                     btnCreateSubTask.TooltipText = xx;
                     btnCreateSubTask.Enabled = GetEnabled();
 
@@ -256,6 +261,8 @@ namespace Jira
                     btnComment.Caption = lang.get("lblCommentMenu");
 
                     btnComment.Tag = "Comment";
+
+                    btnComment.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnComment_Click);
                     btnComment.TooltipText = lang.get("lblCommentMenu");
                     btnComment.Enabled = GetEnabled();
 
@@ -271,6 +278,8 @@ namespace Jira
                     btnupdate.Caption = lang.get("UpdateIssue");
 
                     btnupdate.Tag = "upload";
+
+                    btnupdate.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnupdate_Click);
                     btnupdate.TooltipText = lang.get("UpdateIssue");
                     btnupdate.Enabled = GetEnabled();
 
@@ -287,6 +296,7 @@ namespace Jira
                     btnOpenIssue.Caption = lang.get("lblOpenIssue");
                     btnOpenIssue.TooltipText = lang.get("TipOpenIssue");
                     btnOpenIssue.Tag = "OpenIssue";
+                    btnOpenIssue.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnOpenIssue_Click);
                     btnOpenIssue.Enabled = GetEnabled();
 
                     //Remove Link Issue
@@ -302,6 +312,7 @@ namespace Jira
                     btnRemoveLinkIssue.Caption = "Remove Link Issue";
                     btnRemoveLinkIssue.TooltipText = "Remove link issue";
                     btnRemoveLinkIssue.Tag = "Removeprop";
+                    btnRemoveLinkIssue.Click += new Office._CommandBarButtonEvents_ClickEventHandler(RCbtnRemoveLinkIssue_Click);
                     btnRemoveLinkIssue.Enabled = GetEnabled();
 
                     //Setup
@@ -316,6 +327,7 @@ namespace Jira
                     btnsetup.Caption = lang.get("setupCred");
                     btnsetup.TooltipText = lang.get("setupCred");
                     btnsetup.Tag = "setupCred";
+                    btnsetup.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnsetup_Click);
 
                     //new btn
                     btnprefrences = (Office.CommandBarButton)
@@ -327,6 +339,7 @@ namespace Jira
                        Office.MsoButtonStyle.msoButtonIconAndCaption;
                      btnprefrences.Caption = lang.get("MenuSettings");
                     btnprefrences.Tag = "Preferences";
+                    btnprefrences.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnprefrences_Click);
                     btnprefrences.TooltipText = lang.get("MenuSettings");
                     btnprefrences.Enabled = GetEnabled();
 
@@ -354,6 +367,8 @@ namespace Jira
 
                     btncheckupdates.Tag = "updates";
 
+                    btncheckupdates.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btncheckupdates_Click);
+
 
                     //btn gotojira
 
@@ -375,6 +390,8 @@ namespace Jira
                     btngotojira.Caption = d;
 
                     btngotojira.Tag = "gotojira";
+
+                    btngotojira.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btngotojira_Click);
                     btngotojira.TooltipText = d;
                     btngotojira.Enabled = GetEnabled();
 
@@ -388,6 +405,7 @@ namespace Jira
                     btnAbout.Caption = lang.get("About");
                     btnAbout.TooltipText = lang.get("About");
                     btnAbout.Tag = "About";
+                    btnAbout.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnAbout_Click);
 
 
                     // Make the new Outlook-menu visible
@@ -985,6 +1003,7 @@ namespace Jira
                     RCbuttonTwo.Caption = lang.get("issue");
                     RCbuttonTwo.Picture = getImage("addissue");
                     RCbuttonTwo.Tag = "addissuefromemail";
+                    RCbuttonTwo.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btncreatefromEmail_Click);
                     RCbuttonTwo.Enabled = GetEnabled();
 
                     RCbtnComment = (Office.CommandBarButton)
@@ -997,6 +1016,7 @@ namespace Jira
                     RCbtnComment.Caption = lang.get("lblCommentMenu");
                     RCbtnComment.Picture = getImage("Comment");
                     RCbtnComment.Tag = "Comment";
+                    RCbtnComment.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnComment_Click);
                     RCbtnComment.TooltipText = lang.get("lblCommentMenu");
                     RCbtnComment.Enabled = GetEnabled();
 
@@ -1012,6 +1032,7 @@ namespace Jira
                     RCbuttonOne.Caption = lang.get("UpdateIssue");
                     RCbuttonOne.Picture = getImage("upload");
                     RCbuttonOne.Tag = "upload";
+                    RCbuttonOne.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnupdate_Click);
                     RCbuttonOne.Enabled = GetEnabled();
 
                     RCbtnOpenIssue = (Office.CommandBarButton)
@@ -1026,6 +1047,7 @@ namespace Jira
                     RCbtnOpenIssue.Picture = getImage("OpenIssue");
                     RCbtnOpenIssue.TooltipText = lang.get("TipOpenIssue");
                     RCbtnOpenIssue.Tag = "OpenIssue";
+                    RCbtnOpenIssue.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnOpenIssue_Click);
                     // The Open Issue and Remove Link Issue buttons are enabled by the current
                     // ribbon state. The other buttons are always enabled.
                     RCbtnOpenIssue.Enabled = GetEnabledOpenIssue();
@@ -1045,6 +1067,7 @@ namespace Jira
                     RCbtnRemoveLinkIssue.Picture = getImage("OpenIssue");
                     RCbtnRemoveLinkIssue.TooltipText = "Remove link issue";
                     RCbtnRemoveLinkIssue.Tag = "Removeprop";
+                    RCbtnRemoveLinkIssue.Click += new Office._CommandBarButtonEvents_ClickEventHandler(RCbtnRemoveLinkIssue_Click);
                     RCbtnRemoveLinkIssue.Enabled = GetEnabledOpenIssue();
 
 

@@ -1,0 +1,7 @@
+namespace Jira.Utils
+{
+    public enum BrowserEmulationVersion
+    {
+        Version11 = 11001
+    }
+}

@@ -1,0 +1,8 @@
+namespace Jira.Utils
+{
+    public enum ELogLevel
+    {
+        INFO,
+        ERROR
+    }
+}
