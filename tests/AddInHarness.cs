@@ -38,6 +38,8 @@ public static class AddIn
         CommandBarPopup before = Menu;
         Ui.Run(() =>
         {
+            Ui.Seen.Clear();
+            Ui.Answers.Clear();
             Instance = new ThisAddIn(new Microsoft.Office.Tools.Outlook.Factory(), new Host());
             Instance.Start();
         });
@@ -65,6 +67,12 @@ public static class AddIn
             mail.Attachments.Add(attachment);
         return mail;
     }
+
+    /// <summary>Queues the answer to the next dialog.</summary>
+    public static void Answer(string text) => Ui.Run(() => Ui.Answers.Enqueue(text));
+
+    /// <summary>Whether a form or message box holding that text has been shown.</summary>
+    public static bool Saw(string text, int ms = 5000) => Ui.WaitFor(() => Ui.Seen.Any(s => s.Contains(text)), ms);
 
     public static CommandBarButton Button(CommandBarPopup popup, string tag) => popup.Controls.OfType<CommandBarButton>().First(b => b.Tag == tag);
 

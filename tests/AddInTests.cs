@@ -112,9 +112,9 @@ public class AddInTests
         });
 
         Login(AddIn.Server.Url, string.Empty, "secret");
-        Assert.Contains(Ui.Seen, s => s.Contains("Please enter"));
+        Assert.True(AddIn.Saw("Please enter"));
         Login(AddIn.Server.Url, "alice", "wrong");
-        Assert.Contains(Ui.Seen, s => s.Contains("Login failed"));
+        Assert.True(AddIn.Saw("Login failed"));
         Assert.Equal(string.Empty, AddIn.Read("userkey"));
         Assert.Equal("no", AddIn.Read("State"));
 
@@ -131,6 +131,6 @@ public class AddInTests
     {
         AddIn.Start();
         AddIn.Click("About");
-        Assert.Contains(Ui.Seen, s => s.Contains(ThisAddIn.version) && s.Contains(AddIn.App.Version));
+        Assert.True(Ui.WaitFor(() => Ui.Seen.Any(s => s.Contains(ThisAddIn.version) && s.Contains(AddIn.App.Version))));
     }
 }
