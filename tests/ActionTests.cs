@@ -127,7 +127,7 @@ public class ActionTests
         Assert.True(File.Exists(Path.Combine(Constants.EmailInlineImagesPath, "logo.png")));
         Assert.True(File.Exists(Path.Combine(Constants.EmailAttachmentPath, "agenda.txt")));
         Assert.True(File.Exists(Path.Combine(Constants.EmailPath, "emails", "Review.msg")));
-        Ui.Run(() => Application.OpenForms.OfType<EdgeDialog.Forms.CreateSubTaskIssueView2>().Single().Close());
+        Ui.Run(() => Application.OpenForms.OfType<EdgeDialog.Forms.CreateSubTaskIssueView2>().ToList().ForEach(form => form.Close()));
     }
 
     [Fact]
