@@ -26,6 +26,16 @@ public class ActionTests
         return mail;
     }
 
+    /// <summary>Starts signed in with DEMO as the project and creates an issue from a selected mail.</summary>
+    static JiraServer.Issue StartWithIssue(string subject, params string[] attachments)
+    {
+        AddIn.StartSignedIn();
+        AddIn.Write("Project", "DEMO", "createXml.xml");
+        Selected(subject, attachments);
+        AddIn.Click("addissuefromemail");
+        return AddIn.Server.Issues.Last();
+    }
+
     static string Link(Outlook.MailItem mail) => (string)mail.UserProperties.Find("JIRA-ID")?.Value;
 
     [Fact]
@@ -69,11 +79,7 @@ public class ActionTests
     [Fact]
     public void CommentAndUpdateGoToTheLinkedIssue()
     {
-        AddIn.StartSignedIn();
-        AddIn.Write("Project", "DEMO", "createXml.xml");
-        Outlook.MailItem mail = Selected("Broken screen", TempFile("notes.txt", "notes"));
-        AddIn.Click("addissuefromemail");
-        JiraServer.Issue issue = AddIn.Server.Issues.Last();
+        JiraServer.Issue issue = StartWithIssue("Broken screen", TempFile("notes.txt", "notes"));
 
         AddIn.Click("Comment");
         Assert.StartsWith("From: Bob", Assert.Single(issue.Comments));
@@ -87,11 +93,7 @@ public class ActionTests
     [Fact]
     public void AnUnlinkedMailAsksTheKeyAndAnEmptyAnswerDoesNothing()
     {
-        AddIn.StartSignedIn();
-        AddIn.Write("Project", "DEMO", "createXml.xml");
-        Selected("Source");
-        AddIn.Click("addissuefromemail");
-        JiraServer.Issue issue = AddIn.Server.Issues.Last();
+        JiraServer.Issue issue = StartWithIssue("Source");
         Outlook.MailItem mail = Selected("Follow-up");
         int requests = AddIn.Server.Log.Count;
 
@@ -108,11 +110,7 @@ public class ActionTests
     [Fact]
     public void SubTaskHandsTheMeetingToTheDialogForItsParent()
     {
-        AddIn.StartSignedIn();
-        AddIn.Write("Project", "DEMO", "createXml.xml");
-        Selected("Parent");
-        AddIn.Click("addissuefromemail");
-        JiraServer.Issue parent = AddIn.Server.Issues.Last();
+        JiraServer.Issue parent = StartWithIssue("Parent");
         Outlook.MeetingItem meeting = new Outlook.MeetingItem { Subject = "Review", HTMLBody = "<img src=\"cid:logo.png\">" };
         meeting.Attachments.Add(TempFile("logo.png", "png"));
         meeting.Attachments.Add(TempFile("agenda.txt", "agenda"));
