@@ -42,7 +42,9 @@ public static class Ui
     public static void Run(Action action)
     {
         Exception error = null;
-        _invoker.Value.Invoke((Action)(() => { try { action(); } catch (Exception e) { error = e; } }));
+        IAsyncResult done = _invoker.Value.BeginInvoke((Action)(() => { try { action(); } catch (Exception e) { error = e; } }));
+        if (!done.AsyncWaitHandle.WaitOne(30000))
+            throw new TimeoutException("The UI thread is blocked");
         if (error != null)
             ExceptionDispatchInfo.Capture(error).Throw();
     }

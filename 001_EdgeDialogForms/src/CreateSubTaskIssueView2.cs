@@ -47,7 +47,7 @@ namespace EdgeDialog.Forms
             string appFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string userDataFolder = Path.Combine(appFolder, "OTJJiraForOutlook");
 
-            var env = CoreWebView2Environment.CreateAsync(null, userDataFolder).Result;
+            var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
             await webView3.EnsureCoreWebView2Async(env);
             CreateSubTaskIssue_Load();
 
@@ -59,8 +59,8 @@ namespace EdgeDialog.Forms
 
         /// <summary>
         /// Reads the stored user and issue data, then opens the sub-task page for that parent issue
-        /// using either the saved session cookie or basic credentials. A read failure is only
-        /// logged; the second block still runs with empty values.
+        /// using either the saved session cookie or basic credentials. A read failure is logged
+        /// and shown, and the form closes.
         /// </summary>
         private void CreateSubTaskIssue_Load( )
         {
@@ -102,6 +102,9 @@ namespace EdgeDialog.Forms
             catch (Exception ex)
             {
                 EdgeLogger.WriteLog(Helpers.ELogLevel.ERROR, "Create SubTask  --> CreateSubTaskIssue_Load : error:" + ex);
+                MessageBox.Show("The stored user or issue data could not be read. Try again", "Create SubTask");
+                Close();
+                return;
             }
 
             try
@@ -338,9 +341,9 @@ namespace EdgeDialog.Forms
             webView3.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").parentElement.parentElement.style = \"position: fixed;height: 42px;bottom: 0;width: 99.9%;z-index: 9999;background-color: #f5f5f5;border: none;border: 1px solid #ccc;margin-left:-3px;left:0;border-radius: 3.01px;margin:0;padding-top: 5px;\";");
             webView3.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").parentElement.style = \"float:right;margin-right:22px;\";");
 
-            webView3.ExecuteScriptAsync("var createButton =document.getElementById(\"subtask-create-start-submit\");if (createButton.addEventListener) {createButton.addEventListener(\"click\", createClickFunction, false);} else {createButton.attachEvent('onclick', createClickFunction);}  function createClickFunction(){ window.external.notify('createClick');}");
+            webView3.ExecuteScriptAsync("var createButton =document.getElementById(\"subtask-create-start-submit\");if (createButton.addEventListener) {createButton.addEventListener(\"click\", createClickFunction, false);} else {createButton.attachEvent('onclick', createClickFunction);}  function createClickFunction(){ window.chrome.webview.postMessage('createClick');}");
 
-            webView3.ExecuteScriptAsync("var createSubTask =document.getElementById(\"subtask-create-details-submit\");if (createSubTask.addEventListener) {createSubTask.addEventListener(\"click\", createSubTaskClickFunction, false);} else {createSubTask.attachEvent('onclick', createSubTaskClickFunction);}  function createSubTaskClickFunction(){ window.external.notify('createSubClick');}");
+            webView3.ExecuteScriptAsync("var createSubTask =document.getElementById(\"subtask-create-details-submit\");if (createSubTask.addEventListener) {createSubTask.addEventListener(\"click\", createSubTaskClickFunction, false);} else {createSubTask.attachEvent('onclick', createSubTaskClickFunction);}  function createSubTaskClickFunction(){ window.chrome.webview.postMessage('createSubClick');}");
         }
 
         private void DrawEmailAsAttachments()
@@ -576,6 +579,7 @@ namespace EdgeDialog.Forms
         {
             //Add Interval and Tick
             t.Interval = 1000;
+            t.Tick -= new EventHandler(timer_Tick);
             t.Tick += new EventHandler(timer_Tick);
             t.Start();
         }
@@ -583,6 +587,7 @@ namespace EdgeDialog.Forms
         public void HideLoader()
         {
             t.Interval = 2000;
+            t.Tick -= new EventHandler(timer_HideLoader);
             t.Tick += new EventHandler(timer_HideLoader);
             t.Start();
         }

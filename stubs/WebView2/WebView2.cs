@@ -49,7 +49,14 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
-        public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null) => Task.FromResult(new CoreWebView2Environment());
+        /// <summary>As in WebView2, the task completes through the calling thread's message loop, so blocking that thread on it never ends.</summary>
+        public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null)
+        {
+            var created = new TaskCompletionSource<CoreWebView2Environment>();
+            SynchronizationContext caller = SynchronizationContext.Current ?? new SynchronizationContext();
+            caller.Post(state => created.SetResult(new CoreWebView2Environment()), null);
+            return created.Task;
+        }
 
         public static string GetAvailableBrowserVersionString() => typeof(CoreWebView2Environment).Assembly.GetName().Version.ToString();
     }
