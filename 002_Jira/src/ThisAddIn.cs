@@ -73,71 +73,71 @@ namespace Jira
                         // copy, not the original resource bitmap, is what gets converted.
                         ImageList image1upload = new ImageList();
                         image1upload.Images.Add(bmpupload);
-                        image = ConvertImage.Convert(image1upload.Images[0]);
+                        using (image1upload) image = ConvertImage.Convert(image1upload.Images[0]);
                         break;
                     case "setup":
                         Bitmap bmpsetup = Jira.Properties.Resources.SetupHD;
                         ImageList image1setup = new ImageList();
                         image1setup.Images.Add(bmpsetup);
-                        image = ConvertImage.Convert(image1setup.Images[0]);
+                        using (image1setup) image = ConvertImage.Convert(image1setup.Images[0]);
                         break;
                     case "jira":
                         Bitmap bmpjira = Jira.Properties.Resources.JS3;
                         ImageList images3 = new ImageList();
                         images3.Images.Add(bmpjira);
-                        image = ConvertImage.Convert(images3.Images[0]);
+                        using (images3) image = ConvertImage.Convert(images3.Images[0]);
                         break;
                     case "adv":
                         Bitmap bmpadv = Jira.Properties.Resources.SettingsHD;
                         ImageList image1adv = new ImageList();
                         image1adv.Images.Add(bmpadv);
-                        image = ConvertImage.Convert(image1adv.Images[0]);
+                        using (image1adv) image = ConvertImage.Convert(image1adv.Images[0]);
                         break;
                     case "addissue":
                         Bitmap bmpAddIssue = Jira.Properties.Resources.CreateNewHD;
                         ImageList imagesAdd = new ImageList();
                         imagesAdd.Images.Add(bmpAddIssue);
-                        image = ConvertImage.Convert(imagesAdd.Images[0]);
+                        using (imagesAdd) image = ConvertImage.Convert(imagesAdd.Images[0]);
                         break;
                     case "Comment":
                         Bitmap bmpComment = Jira.Properties.Resources.AddCommentIcon;
                         ImageList imagesComment = new ImageList();
                         imagesComment.Images.Add(bmpComment);
-                        image = ConvertImage.Convert(imagesComment.Images[0]);
+                        using (imagesComment) image = ConvertImage.Convert(imagesComment.Images[0]);
                         break;
                     case "about":
                         Bitmap bmpabout = Jira.Properties.Resources.AboutHD;
                         ImageList imageabout = new ImageList();
                         imageabout.Images.Add(bmpabout);
-                        image = ConvertImage.Convert(imageabout.Images[0]);
+                        using (imageabout) image = ConvertImage.Convert(imageabout.Images[0]);
                         break;
 
                     case "eventLog":
                         Bitmap bmplog = Jira.Properties.Resources.SendEmail;
                         ImageList imagelog = new ImageList();
                         imagelog.Images.Add(bmplog);
-                        image = ConvertImage.Convert(imagelog.Images[0]);
+                        using (imagelog) image = ConvertImage.Convert(imagelog.Images[0]);
                         break;
 
                     case "gotojira":
                         Bitmap bmpgotojira = Jira.Properties.Resources.GoToJiraHD;
                         ImageList imageGotojira = new ImageList();
                         imageGotojira.Images.Add(bmpgotojira);
-                        image = ConvertImage.Convert(imageGotojira.Images[0]);
+                        using (imageGotojira) image = ConvertImage.Convert(imageGotojira.Images[0]);
                         break;
 
                     case "updates":
                         Bitmap bmpupdates = Jira.Properties.Resources.AutoUpdateHD;
                         ImageList imageupdates = new ImageList();
                         imageupdates.Images.Add(bmpupdates);
-                        image = ConvertImage.Convert(imageupdates.Images[0]);
+                        using (imageupdates) image = ConvertImage.Convert(imageupdates.Images[0]);
                         break;
 
                     case "CreateFromEmailHD":
                         Bitmap bmpCrEmail = Jira.Properties.Resources.CreateFromEmailHD;
                         ImageList imageCrEmail = new ImageList();
                         imageCrEmail.Images.Add(bmpCrEmail);
-                        image = ConvertImage.Convert(imageCrEmail.Images[0]);
+                        using (imageCrEmail) image = ConvertImage.Convert(imageCrEmail.Images[0]);
                         break;
 
 
@@ -145,7 +145,7 @@ namespace Jira
                         Bitmap bmpopenIssue = Jira.Properties.Resources.openIssue;
                         ImageList imageOpenIssue = new ImageList();
                         imageOpenIssue.Images.Add(bmpopenIssue);
-                        image = ConvertImage.Convert(imageOpenIssue.Images[0]);
+                        using (imageOpenIssue) image = ConvertImage.Convert(imageOpenIssue.Images[0]);
                         break;
                 }
             }
@@ -793,7 +793,7 @@ namespace Jira
                 }
 
                 
-
+                bool credentialsLost = false;
                 try
                 {
                     // If either read throws, the credentials, FTP visibility and two-factor flag
@@ -809,6 +809,7 @@ namespace Jira
                     XMLParser.ChangeXmlNode(docpath, "userkey", String.Empty, false);
                     XMLParser.ChangeXmlNode(docpath, "userpass", String.Empty, false);
                     XMLParser.ChangeXmlNode(docpath, "TwoFactorAuthentication", "0", false);
+                    credentialsLost = true;
                 }
                 OutlookVersion = h.GetOfficeVersion();
 
@@ -879,7 +880,8 @@ namespace Jira
                 }
 
                 CLogger.WriteLog(ELogLevel.INFO, "start Up   - End - DateTime: " + DateTime.Now.ToString());
-                XMLParser.ChangeXmlNode(docpath, "State", "yes", false);
+                if (!credentialsLost)
+                    XMLParser.ChangeXmlNode(docpath, "State", "yes", false);
                 XMLParser.ChangeXmlNode(Configpath, "OTJStatus", "1", false);
 
             }
