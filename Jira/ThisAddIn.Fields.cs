@@ -126,14 +126,14 @@ namespace Jira
             btnRemoveLinkIssue, btnsetup, btnprefrences, btncheckupdates, btngotojira, btnAbout;
         static Office.CommandBarButton RCbuttonTwo, RCbtnComment, RCbuttonOne, RCbtnOpenIssue, RCbtnRemoveLinkIssue;
 
-        Helpers h = new Helpers();
+        Helpers helpers = new Helpers();
 
        
 
         /// <summary>
         /// DoWork handler that runs the whole startup sequence on a BackgroundWorker thread.
         /// </summary>
-        void lg(object s, DoWorkEventArgs o)
+        void BGworker_DoWork(object s, DoWorkEventArgs o)
         {
             ThisAddInStartup();
         }
@@ -141,19 +141,19 @@ namespace Jira
         /// Started by StartUpTimer_Elapsed. Its IsBusy flag keeps a second startup run from
         /// overlapping the first.
         /// </summary>
-        BackgroundWorker BGworkser = new BackgroundWorker();
+        BackgroundWorker BGworker = new BackgroundWorker();
         Outlook.Explorer currentExplorer = null;
 
         /// <summary>
-        /// Starts the startup run on BGworkser shortly after Outlook starts, follows the explorer's
+        /// Starts the startup run on BGworker shortly after Outlook starts, follows the explorer's
         /// selection and the item context menu. The menu bar needs docpath and its Lang node, so it
         /// is built on the UI thread once the startup run has finished.
         /// </summary>
         private void ThisAddIn_Startup(object sender, System.EventArgs e)
         {
             System.Threading.SynchronizationContext uiContext = System.Threading.SynchronizationContext.Current;
-            BGworkser.DoWork += lg;
-            BGworkser.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs o) => uiContext.Post(state =>
+            BGworker.DoWork += BGworker_DoWork;
+            BGworker.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs o) => uiContext.Post(state =>
             {
                 RemoveMenubar();
                 AddMenuBar();
@@ -173,9 +173,6 @@ namespace Jira
         public ThisAddIn(Microsoft.Office.Tools.Outlook.Factory factory, IServiceProvider serviceProvider)
             : base(factory, serviceProvider, "AddIn", "ThisAddIn")
         {
-            h = new Helpers();
-            BGworkser = new BackgroundWorker();
-            currentExplorer = null;
             Globals.Factory = factory;
         }
     }

@@ -71,27 +71,27 @@ namespace Jira
                         // Passing the bitmap through an ImageList gives the copy that ImageList
                         // stores at its ImageSize. That size is 16x16 unless it is changed. The
                         // copy, not the original resource bitmap, is what gets converted.
-                        ImageList image1upload = new ImageList();
-                        image1upload.Images.Add(bmpupload);
-                        using (image1upload) image = ConvertImage.Convert(image1upload.Images[0]);
+                        ImageList imagesUpload = new ImageList();
+                        imagesUpload.Images.Add(bmpupload);
+                        using (imagesUpload) image = ConvertImage.Convert(imagesUpload.Images[0]);
                         break;
                     case "setup":
                         Bitmap bmpsetup = Jira.Properties.Resources.SetupHD;
-                        ImageList image1setup = new ImageList();
-                        image1setup.Images.Add(bmpsetup);
-                        using (image1setup) image = ConvertImage.Convert(image1setup.Images[0]);
+                        ImageList imagesSetup = new ImageList();
+                        imagesSetup.Images.Add(bmpsetup);
+                        using (imagesSetup) image = ConvertImage.Convert(imagesSetup.Images[0]);
                         break;
                     case "jira":
                         Bitmap bmpjira = Jira.Properties.Resources.JS3;
-                        ImageList images3 = new ImageList();
-                        images3.Images.Add(bmpjira);
-                        using (images3) image = ConvertImage.Convert(images3.Images[0]);
+                        ImageList imagesJira = new ImageList();
+                        imagesJira.Images.Add(bmpjira);
+                        using (imagesJira) image = ConvertImage.Convert(imagesJira.Images[0]);
                         break;
                     case "adv":
                         Bitmap bmpadv = Jira.Properties.Resources.SettingsHD;
-                        ImageList image1adv = new ImageList();
-                        image1adv.Images.Add(bmpadv);
-                        using (image1adv) image = ConvertImage.Convert(image1adv.Images[0]);
+                        ImageList imagesAdv = new ImageList();
+                        imagesAdv.Images.Add(bmpadv);
+                        using (imagesAdv) image = ConvertImage.Convert(imagesAdv.Images[0]);
                         break;
                     case "addissue":
                         Bitmap bmpAddIssue = Jira.Properties.Resources.CreateNewHD;
@@ -230,11 +230,11 @@ namespace Jira
 
                     // Falls back to built-in English text when the language file has no entry, so
                     // the button never gets an empty caption.
-                    string xx = String.Empty;
+                    string subTaskCaption = String.Empty;
                     if (!String.IsNullOrEmpty(lang.get("lblcreatesubtask")))
-                        xx = lang.get("lblcreatesubtask");
+                        subTaskCaption = lang.get("lblcreatesubtask");
                     else
-                        xx = "Create Sub-Task";
+                        subTaskCaption = "Create Sub-Task";
                     btnCreateSubTask = (Office.CommandBarButton)
                                      newMenuBar.Controls.Add(
                                          Office.MsoControlType.msoControlButton,
@@ -242,12 +242,12 @@ namespace Jira
                                                  Globals.ThisAddIn.missing, 3, true);
                     btnCreateSubTask.Style =
                         Office.MsoButtonStyle.msoButtonIconAndCaption;
-                    btnCreateSubTask.Caption = xx;
+                    btnCreateSubTask.Caption = subTaskCaption;
 
                     btnCreateSubTask.Tag = "SubTask";
 
                     btnCreateSubTask.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnCreateSubTask_Click);
-                    btnCreateSubTask.TooltipText = xx;
+                    btnCreateSubTask.TooltipText = subTaskCaption;
                     btnCreateSubTask.Enabled = GetEnabled();
 
                     //btn comment
@@ -348,12 +348,12 @@ namespace Jira
                     //btn check updates
                     
 
-                    string g = String.Empty;
+                    string checkUpdatesCaption = String.Empty;
                     // Uses the same fallback rule as the sub-task caption.
                     if (!String.IsNullOrEmpty(lang.get("btnCheckUpdates")))
-                        g = lang.get("btnCheckUpdates");
+                        checkUpdatesCaption = lang.get("btnCheckUpdates");
                     else
-                        g = "Check for Updates";
+                        checkUpdatesCaption = "Check for Updates";
 
                     btncheckupdates = (Office.CommandBarButton)
                                      newMenuBar.Controls.Add(
@@ -362,8 +362,8 @@ namespace Jira
                                                  Globals.ThisAddIn.missing, 10, true);
                     btncheckupdates.Style =
                         Office.MsoButtonStyle.msoButtonIconAndCaption;
-                    btncheckupdates.Caption = g;
-                    btncheckupdates.TooltipText = g;
+                    btncheckupdates.Caption = checkUpdatesCaption;
+                    btncheckupdates.TooltipText = checkUpdatesCaption;
 
                     btncheckupdates.Tag = "updates";
 
@@ -373,12 +373,12 @@ namespace Jira
                     //btn gotojira
 
 
-                    string d = String.Empty;
+                    string goToJiraCaption = String.Empty;
                     // Uses the same fallback rule as the sub-task caption.
                     if (!String.IsNullOrEmpty(lang.get("lblgotojira")))
-                        d = lang.get("lblgotojira");
+                        goToJiraCaption = lang.get("lblgotojira");
                     else
-                        d = "Go to Jira";
+                        goToJiraCaption = "Go to Jira";
 
                     btngotojira = (Office.CommandBarButton)
                                      newMenuBar.Controls.Add(
@@ -387,12 +387,12 @@ namespace Jira
                                                  Globals.ThisAddIn.missing, 11, true);
                     btngotojira.Style =
                         Office.MsoButtonStyle.msoButtonIconAndCaption;
-                    btngotojira.Caption = d;
+                    btngotojira.Caption = goToJiraCaption;
 
                     btngotojira.Tag = "gotojira";
 
                     btngotojira.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btngotojira_Click);
-                    btngotojira.TooltipText = d;
+                    btngotojira.TooltipText = goToJiraCaption;
                     btngotojira.Enabled = GetEnabled();
 
                     btnAbout = (Office.CommandBarButton)
@@ -416,7 +416,7 @@ namespace Jira
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show("Error: " + ex.Message.ToString(), "Error Message Box", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                System.Windows.Forms.MessageBox.Show("Error: " + ex.Message, "Error Message Box", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
             }
         }
         /// <summary>
@@ -493,9 +493,7 @@ namespace Jira
         /// </summary>
         public static bool GetEnabledOpenIssue()
         {
-            bool enableOpen = false;
-            enableOpen = Managementribbon.GetOpenIssueEnable();
-            return enableOpen;
+            return Managementribbon.GetOpenIssueEnable();
         }
 
         /// <summary>
@@ -590,12 +588,12 @@ namespace Jira
                     if (System.Deployment.Application.ApplicationDeployment.CurrentDeployment.IsFirstRun)
                     {
                         XMLParser.ReSaveCredentails();
-                        h.SetAddRemoveProgramsIcon();
+                        helpers.SetAddRemoveProgramsIcon();
                         Helpers.GetOutlookVersionAtFirstRun();
                         Helpers.UpdateWebResourceDirectory();
                     }
                 }
-                catch (Exception ex1) { }
+                catch (Exception ex) { }
 
                 if (!File.Exists(OutlookVerPath))
                 {
@@ -649,7 +647,7 @@ namespace Jira
 
                 if (!File.Exists(LogWorkXmlPath))
                 {
-                    XMLParser.LogWorkXmlPath();
+                    XMLParser.CreateXmlLogWork();
                 }
 
                 if (!File.Exists(EditXmlPath))
@@ -811,32 +809,31 @@ namespace Jira
                     XMLParser.ChangeXmlNode(docpath, "TwoFactorAuthentication", "0", false);
                     credentialsLost = true;
                 }
-                OutlookVersion = h.GetOfficeVersion();
+                OutlookVersion = helpers.GetOfficeVersion();
 
                 // Update Language Resource
                 try
                 {
-                    BackgroundWorker BkWorker = new System.ComponentModel.BackgroundWorker();
-                    System.Timers.Timer t = new System.Timers.Timer();
-                    BkWorker = new BackgroundWorker();
-                    // The lambda captures the variable t, not the first Timer object. The
-                    // reassignment below means t.Stop() stops the 10-second timer that actually
-                    // fires, so the language update runs once.
-                    BkWorker.DoWork += new DoWorkEventHandler((object s, DoWorkEventArgs o) =>
+                    BackgroundWorker languageWorker = new System.ComponentModel.BackgroundWorker();
+                    System.Timers.Timer languageTimer = new System.Timers.Timer();
+                    // The lambda captures the variable languageTimer, not the first Timer object.
+                    // The reassignment below means languageTimer.Stop() stops the 10-second timer
+                    // that actually fires, so the language update runs once.
+                    languageWorker.DoWork += new DoWorkEventHandler((object s, DoWorkEventArgs o) =>
                     {
-                        t.Stop();
-                        h.UpdateLanguageResources();
+                        languageTimer.Stop();
+                        helpers.UpdateLanguageResources();
                     });
 
                     // The first tick comes 10000 ms, or 10 seconds, after this point. The IsBusy
                     // check prevents a second run from starting while one is still in progress.
-                    t = new System.Timers.Timer(10000);
-                    t.Elapsed += new System.Timers.ElapsedEventHandler((object s, ElapsedEventArgs o) =>
+                    languageTimer = new System.Timers.Timer(10000);
+                    languageTimer.Elapsed += new System.Timers.ElapsedEventHandler((object s, ElapsedEventArgs o) =>
                     {
-                        if (!BkWorker.IsBusy)
-                            BkWorker.RunWorkerAsync();
+                        if (!languageWorker.IsBusy)
+                            languageWorker.RunWorkerAsync();
                     });
-                    t.Start();
+                    languageTimer.Start();
 
                 }
                 catch (Exception ex) { }
@@ -847,9 +844,9 @@ namespace Jira
                 // Drops the last character of the Url before URL-encoding it. A Url ending in "/"
                 // loses the slash. An empty Url makes Remove throw, and the outer catch handles
                 // it.
-                String NewURL = HttpUtility.UrlEncode(jiraUrl.Remove(jiraUrl.Length - 1));
+                String encodedUrl = HttpUtility.UrlEncode(jiraUrl.Remove(jiraUrl.Length - 1));
 
-                Helpers.SetInstanceType(NewURL);
+                Helpers.SetInstanceType(encodedUrl);
 
                 jiraClient j = new jiraClient(uname, upass, jiraUrl);
                 
@@ -885,12 +882,12 @@ namespace Jira
                 XMLParser.ChangeXmlNode(Configpath, "OTJStatus", "1", false);
 
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
                 // Stopping the startup timer on failure as well means a failed run is not retried
                 // on the next tick.
                 StartUpTimer.Stop();
-                CLogger.WriteLog(ELogLevel.ERROR, "Error in ThisAddIn_Startup" + ex4.Message);
+                CLogger.WriteLog(ELogLevel.ERROR, "Error in ThisAddIn_Startup" + ex.Message);
                 XMLParser.ChangeXmlNode(Configpath, "OTJStatus", "1", false);
             }
 
@@ -914,8 +911,8 @@ namespace Jira
         void StartUpTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The IsBusy check keeps a timer tick from starting a second, overlapping startup run.
-            if (!BGworkser.IsBusy)
-                BGworkser.RunWorkerAsync();
+            if (!BGworker.IsBusy)
+                BGworker.RunWorkerAsync();
         }
 
         void AutoUpdateworker_DoWork(object sender, DoWorkEventArgs e)
@@ -967,7 +964,7 @@ namespace Jira
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show("Error :" + ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show("Error :" + ex.Message);
             }
         }
 

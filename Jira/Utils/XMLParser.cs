@@ -59,7 +59,7 @@ namespace Jira.Utils
         public static void CreateXMLProfiles() => Write(Profilespath, false, ProfileNodes);
         public static void CreateUserRoleXml() => Write(UserRoleXmlPath, false, ("isAdmin", "false"), ("LangAdminGroup", ""));
         public static void CreateXmlCreate() => Write(CreateXmlPath, false, ("Project", ""), ("IssueType", "Task"));
-        public static void LogWorkXmlPath() => Write(ThisAddIn.LogWorkXmlPath, false);
+        public static void CreateXmlLogWork() => Write(ThisAddIn.LogWorkXmlPath, false);
         public static void CreateXmlEdit() => Write(EditXmlPath, false);
         public static void CreateXmlComment() => Write(CommentXmlPath, false);
         public static void CreateXmlMyTasks() => Write(MyTasksXmlPath, false);
