@@ -546,7 +546,7 @@ namespace EdgeDialog.Forms
                         string[] filesToUpload = _emailAttachmentsToUpload.ToArray();
 
                         //wrapping attachment task into task branch
-                        await TaskUplaodAttachment(IssueID, filesToUpload);
+                        await TaskUploadAttachment(IssueID, filesToUpload);
 
                         EdgeHelpers.saveAlertData("create", IssueID, Properties.Settings.Default.JiraInstanceURL, null);
                         this.Close();
@@ -568,7 +568,7 @@ namespace EdgeDialog.Forms
             HideLoader();
         }
 
-        public async Task TaskUplaodAttachment(string IssueID, string[] filesToUpload)
+        public async Task TaskUploadAttachment(string IssueID, string[] filesToUpload)
         {
             // The upload runs on the thread pool so the UI thread stays responsive. The endpoint
             // is the instance URL + the JiraAPI2 setting + "issue/{key}/attachments".

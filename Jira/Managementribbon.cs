@@ -60,7 +60,7 @@ namespace Jira
                 case "OpenIssue": GoToIssue2007(isInspector); break;
                 case "Removeprop": RemoveIcon(isInspector); break;
                 case "setupCred": ThisAddIn.btnsetup_Click(null, ref cancel); break;
-                case "Preferences": ThisAddIn.btnprefrences_Click(null, ref cancel); break;
+                case "Preferences": ThisAddIn.btnpreferences_Click(null, ref cancel); break;
                 case "updates": openAC(); break;
                 case "gotojira": ThisAddIn.btngotojira_Click(null, ref cancel); break;
                 case "About": ThisAddIn.btnAbout_Click(null, ref cancel); break;

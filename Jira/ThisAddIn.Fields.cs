@@ -74,7 +74,7 @@ namespace Jira
         static public string ftpuser = string.Empty;
         static public  string ftppass = string.Empty;
 
-        static public  int isfirstime = 1;
+        static public  int isfirsttime = 1;
         /// <summary>
         /// This is the Tag that AddMenuBar sets on its popup and that RemoveMenubar searches for.
         /// Changing it orphans popups created earlier.
@@ -102,7 +102,7 @@ namespace Jira
         static public  string ViaHTTP = "off";
 
         static public  string HttpUrl = String.Empty;
-        static public string InstnaceType = "Server";
+        static public string InstanceType = "Server";
 
         static public bool isJiraAddonLicenced = false;
         static public string ApiKey = String.Empty;
@@ -123,7 +123,7 @@ namespace Jira
         static Office.CommandBar menuBar;
         static Office.CommandBarPopup newMenuBar;
         static Office.CommandBarButton btncreatenew, btncreatefromEmail, btnCreateSubTask, btnComment, btnupdate, btnOpenIssue,
-            btnRemoveLinkIssue, btnsetup, btnprefrences, btncheckupdates, btngotojira, btnAbout;
+            btnRemoveLinkIssue, btnsetup, btnpreferences, btncheckupdates, btngotojira, btnAbout;
         static Office.CommandBarButton RCbuttonTwo, RCbtnComment, RCbuttonOne, RCbtnOpenIssue, RCbtnRemoveLinkIssue;
 
         Helpers helpers = new Helpers();

@@ -330,18 +330,18 @@ namespace Jira
                     btnsetup.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnsetup_Click);
 
                     //new btn
-                    btnprefrences = (Office.CommandBarButton)
+                    btnpreferences = (Office.CommandBarButton)
                     newMenuBar.Controls.Add(
                         Office.MsoControlType.msoControlButton,
                             Globals.ThisAddIn.missing,
                                 Globals.ThisAddIn.missing, 9, true);
-                    btnprefrences.Style =
+                    btnpreferences.Style =
                        Office.MsoButtonStyle.msoButtonIconAndCaption;
-                     btnprefrences.Caption = lang.get("MenuSettings");
-                    btnprefrences.Tag = "Preferences";
-                    btnprefrences.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnprefrences_Click);
-                    btnprefrences.TooltipText = lang.get("MenuSettings");
-                    btnprefrences.Enabled = GetEnabled();
+                     btnpreferences.Caption = lang.get("MenuSettings");
+                    btnpreferences.Tag = "Preferences";
+                    btnpreferences.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnpreferences_Click);
+                    btnpreferences.TooltipText = lang.get("MenuSettings");
+                    btnpreferences.Enabled = GetEnabled();
 
 
 
@@ -458,7 +458,7 @@ namespace Jira
         {
             Managementribbon.GoToIssue2007();
         }
-        public static void btnprefrences_Click(Microsoft.Office.Core.CommandBarButton ctrl, ref bool cancel)
+        public static void btnpreferences_Click(Microsoft.Office.Core.CommandBarButton ctrl, ref bool cancel)
         {
             NewLoginForm frm = new NewLoginForm();
             frm.ShowDialog();
@@ -587,7 +587,7 @@ namespace Jira
                     // The empty catch skips these first-run steps in that case.
                     if (System.Deployment.Application.ApplicationDeployment.CurrentDeployment.IsFirstRun)
                     {
-                        XMLParser.ReSaveCredentails();
+                        XMLParser.ReSaveCredentials();
                         helpers.SetAddRemoveProgramsIcon();
                         Helpers.GetOutlookVersionAtFirstRun();
                         Helpers.UpdateWebResourceDirectory();
@@ -724,7 +724,7 @@ namespace Jira
                 // A missing versions file also resets the language to English.
                 if (!File.Exists(LanguageVersionsPath))
                 {
-                    XMLParser.CreateXMLDefaultLangaugesVersions();
+                    XMLParser.CreateXMLDefaultLanguagesVersions();
                     XMLParser.ChangeXmlNode(docpath, "Lang", "English", false);
                 }
 
@@ -774,7 +774,7 @@ namespace Jira
                 Logger.setup(docpath);
                 CLogger.WriteLog(ELogLevel.INFO, "ThisAddIn_Startup -- Begin");
 
-                CloudHelpers.GetJiraConfiguartion();
+                CloudHelpers.GetJiraConfiguration();
 
                 AutoUpdateworker = new System.ComponentModel.BackgroundWorker();
 
@@ -787,7 +787,7 @@ namespace Jira
                 AutoUpdatetimer.Start();
                 if (!Directory.Exists(WebResourcePath))
                 {
-                    Helpers.CopyAndExtractWebResourseFolder();
+                    Helpers.CopyAndExtractWebResourceFolder();
                 }
 
                 
@@ -838,7 +838,7 @@ namespace Jira
                 }
                 catch (Exception ex) { }
 
-                GetProfilName();
+                GetProfileName();
 
                 jiraUrl = XMLParser.ReadTextNode(docpath, "Url", false);
                 // Drops the last character of the Url before URL-encoding it. A Url ending in "/"
@@ -894,7 +894,7 @@ namespace Jira
             // This runs after the try/catch, so browser emulation and the resource-folder check
             // happen whether startup succeeded or not.
             InternetExplorerBrowserEmulation.SetBrowserEmulationVersion(BrowserEmulationVersion.Version11);
-            Helpers.checkNewResourcesFolderAvailablity();
+            Helpers.checkNewResourcesFolderAvailability();
             CLogger.WriteLog(ELogLevel.INFO, "ThisAddIn_Startup -- End");
             // Stopping the timer here ends the cycle, so no further tick starts another startup
             // run.
@@ -936,7 +936,7 @@ namespace Jira
                     }
                     else
                     {
-                        Helpers.GetAutoUpdateConfiguartion();
+                        Helpers.GetAutoUpdateConfiguration();
                         Managementribbon.OnLoadAutoUpdater();
                     }
                 }
@@ -953,7 +953,7 @@ namespace Jira
         /// The selected profile number is appended to the node name: number "2" reads the node
         /// "Profilename2". An empty number leaves ProfileName unchanged.
         /// </summary>
-        public static void GetProfilName()
+        public static void GetProfileName()
         {
             try
             {

@@ -8,7 +8,7 @@ namespace Jira.Utils
 {
     public static class CloudHelpers
     {
-        public static void GetJiraConfiguartion()
+        public static void GetJiraConfiguration()
         {
             try
             {
@@ -19,7 +19,7 @@ namespace Jira.Utils
             }
             catch (Exception ex)
             {
-                CLogger.WriteLog(ELogLevel.ERROR, "CloudHelpers --> GetJiraConfiguartion : error:" + ex.Message);
+                CLogger.WriteLog(ELogLevel.ERROR, "CloudHelpers --> GetJiraConfiguration : error:" + ex.Message);
             }
         }
 

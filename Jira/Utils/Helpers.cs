@@ -53,10 +53,10 @@ namespace Jira.Utils
         {
             if (Directory.Exists(WebResourcePath))
                 Directory.Delete(WebResourcePath, true);
-            CopyAndExtractWebResourseFolder();
+            CopyAndExtractWebResourceFolder();
         }
 
-        public static void CopyAndExtractWebResourseFolder()
+        public static void CopyAndExtractWebResourceFolder()
         {
             try
             {
@@ -67,7 +67,7 @@ namespace Jira.Utils
             }
             catch (Exception ex)
             {
-                CLogger.WriteLog(ELogLevel.ERROR, "Helpers --> CopyAndExtractWebResourseFolder : error:" + ex.Message);
+                CLogger.WriteLog(ELogLevel.ERROR, "Helpers --> CopyAndExtractWebResourceFolder : error:" + ex.Message);
             }
         }
 
@@ -93,11 +93,11 @@ namespace Jira.Utils
             }
         }
 
-        public static void SetInstanceType(string url) => InstnaceType = url.ToLower().Contains("atlassian.net") ? "Cloud" : "Server";
+        public static void SetInstanceType(string url) => InstanceType = url.ToLower().Contains("atlassian.net") ? "Cloud" : "Server";
 
-        public static void checkNewResourcesFolderAvailablity() => newResourcesFolderExists = Directory.Exists(WebResourcePath);
+        public static void checkNewResourcesFolderAvailability() => newResourcesFolderExists = Directory.Exists(WebResourcePath);
 
-        public static void GetAutoUpdateConfiguartion()
+        public static void GetAutoUpdateConfiguration()
         {
             try
             {
@@ -112,7 +112,7 @@ namespace Jira.Utils
             }
             catch (Exception ex)
             {
-                CLogger.WriteLog(ELogLevel.ERROR, "Helpers --> GetAutoUpdateConfiguartion : error:" + ex.Message);
+                CLogger.WriteLog(ELogLevel.ERROR, "Helpers --> GetAutoUpdateConfiguration : error:" + ex.Message);
             }
         }
 

@@ -65,10 +65,10 @@ namespace Jira.Utils
         public static void CreateXmlMyTasks() => Write(MyTasksXmlPath, false);
         public static void CreateXMLOutlookVersion() => Write(OutlookVerPath, false, ("Version", new Helpers().GetOfficeVersion()));
         public static void CreateXMLProxyConfig() => Write(proxyconfig, false, ("ProxyEnabled", "0"));
-        public static void CreateXMLDefaultLangaugesVersions() => Write(LanguageVersionsPath, false, Array.ConvertAll(Languages, l => (l, version)));
+        public static void CreateXMLDefaultLanguagesVersions() => Write(LanguageVersionsPath, false, Array.ConvertAll(Languages, l => (l, version)));
 
         /// <summary>ClickOnce first run: rewrites docpath with the current nodes, keeping its Url, userkey and userpass.</summary>
-        public static void ReSaveCredentails()
+        public static void ReSaveCredentials()
         {
             try
             {
@@ -80,7 +80,7 @@ namespace Jira.Utils
             }
             catch (Exception ex)
             {
-                CLogger.WriteLog(ELogLevel.ERROR, "XMLParser --> ReSaveCredentails : error:" + ex.Message);
+                CLogger.WriteLog(ELogLevel.ERROR, "XMLParser --> ReSaveCredentials : error:" + ex.Message);
             }
         }
     }
