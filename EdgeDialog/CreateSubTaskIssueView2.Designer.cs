@@ -6,7 +6,7 @@ namespace EdgeDialog.Forms
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.IContainer components = null;
-        private Microsoft.Web.WebView2.WinForms.WebView2 webView3;
+        private Microsoft.Web.WebView2.WinForms.WebView2 webView1;
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.PictureBox picBxLoading;
 
@@ -32,23 +32,23 @@ namespace EdgeDialog.Forms
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(CreateSubTaskIssueView2));
-            this.webView3 = new Microsoft.Web.WebView2.WinForms.WebView2();
+            this.webView1 = new Microsoft.Web.WebView2.WinForms.WebView2();
             this.panel1 = new System.Windows.Forms.Panel();
             this.picBxLoading = new System.Windows.Forms.PictureBox();
-            ((System.ComponentModel.ISupportInitialize)(this.webView3)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.webView1)).BeginInit();
             this.panel1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.picBxLoading)).BeginInit();
             this.SuspendLayout();
             // 
             // webView1
             // 
-            this.webView3.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.webView3.Location = new System.Drawing.Point(0, 0);
-            this.webView3.MinimumSize = new System.Drawing.Size(20, 20);
-            this.webView3.Name = "webView1";
-            this.webView3.Size = new System.Drawing.Size(716, 181);
-            this.webView3.TabIndex = 0;
-            this.webView3.NavigationCompleted += this.webView1_NavigationCompletedAsync;
+            this.webView1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.webView1.Location = new System.Drawing.Point(0, 0);
+            this.webView1.MinimumSize = new System.Drawing.Size(20, 20);
+            this.webView1.Name = "webView1";
+            this.webView1.Size = new System.Drawing.Size(716, 181);
+            this.webView1.TabIndex = 0;
+            this.webView1.NavigationCompleted += this.webView1_NavigationCompletedAsync;
             // 
             // panel1
             // 
@@ -81,12 +81,12 @@ namespace EdgeDialog.Forms
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(716, 181);
             this.Controls.Add(this.panel1);
-            this.Controls.Add(this.webView3);
+            this.Controls.Add(this.webView1);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "CreateSubTaskIssue";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Create Sub-task";
-            ((System.ComponentModel.ISupportInitialize)(this.webView3)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.webView1)).EndInit();
             this.panel1.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.picBxLoading)).EndInit();
             this.ResumeLayout(false);

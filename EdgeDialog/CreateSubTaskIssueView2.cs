@@ -28,7 +28,7 @@ namespace EdgeDialog.Forms
         private List<string> _emails = new List<string>();    
 
         //Add Timer
-        System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+        System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
         /// <summary>
         /// InitializeAsync is not awaited, so the constructor returns before the web view is ready.
         /// </summary>
@@ -48,13 +48,13 @@ namespace EdgeDialog.Forms
             string userDataFolder = Path.Combine(appFolder, "OTJJiraForOutlook");
 
             var env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
-            await webView3.EnsureCoreWebView2Async(env);
+            await webView1.EnsureCoreWebView2Async(env);
             CreateSubTaskIssue_Load();
 
             // Subscribing after Navigate still catches the first page: navigation events are
             // raised later on the UI thread, once this method has returned.
-            webView3.CoreWebView2.DOMContentLoaded += webView1_DOMContentLoaded; ;
-            webView3.CoreWebView2.WebMessageReceived += Ping;
+            webView1.CoreWebView2.DOMContentLoaded += webView1_DOMContentLoaded;
+            webView1.CoreWebView2.WebMessageReceived += webView1_WebMessageReceived;
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace EdgeDialog.Forms
 
             string jiraUser = string.Empty;
             string jiraPass = string.Empty;
-            string issueSummary = string.Empty;
+            string parentIssueId = string.Empty;
 
             string cookiesValue = string.Empty;
             try
@@ -78,25 +78,25 @@ namespace EdgeDialog.Forms
                 {
                     string filePath = Constants.UserPath + "\\user.json";
                     string jsondata = System.IO.File.ReadAllText(filePath);
-                    UserData depJsondata = Newtonsoft.Json.JsonConvert.DeserializeObject<UserData>(jsondata);
+                    UserData userData = Newtonsoft.Json.JsonConvert.DeserializeObject<UserData>(jsondata);
 
-                    if (depJsondata != null)
+                    if (userData != null)
                     {
-                        _jiraInstanceUrl = EdgeHelpers.ReadTextNode(depJsondata.userPath, "Url", false);
-                        jiraUser = EdgeHelpers.ReadTextNode(depJsondata.userPath, "userkey", false);
-                        jiraPass = EdgeHelpers.ReadTextNode(depJsondata.userPath, "userpass", false);
-                        cookiesValue = EdgeHelpers.ReadTextNode(depJsondata.userPath, "cookies", false);
+                        _jiraInstanceUrl = EdgeHelpers.ReadTextNode(userData.userPath, "Url", false);
+                        jiraUser = EdgeHelpers.ReadTextNode(userData.userPath, "userkey", false);
+                        jiraPass = EdgeHelpers.ReadTextNode(userData.userPath, "userpass", false);
+                        cookiesValue = EdgeHelpers.ReadTextNode(userData.userPath, "cookies", false);
                     }
 
                 }
 
                 if (EdgeHelpers.IsDirectoryExist(Constants.IssuePath))
                 {
-                    string issueData = System.IO.File.ReadAllText(Constants.IssuePath + "\\issue.json");
-                    IssueData _issueData = Newtonsoft.Json.JsonConvert.DeserializeObject<IssueData>(issueData);
+                    string issueJson = System.IO.File.ReadAllText(Constants.IssuePath + "\\issue.json");
+                    IssueData issueData = Newtonsoft.Json.JsonConvert.DeserializeObject<IssueData>(issueJson);
 
-                    if (_issueData != null)
-                        issueSummary = _issueData.issueId;
+                    if (issueData != null)
+                        parentIssueId = issueData.issueId;
                 }
             }
             catch (Exception ex)
@@ -134,13 +134,13 @@ namespace EdgeDialog.Forms
                             // dataSplit[0] is used as the cookie name and dataSplit[1] as its
                             // value. The cookie is added before Navigate so the first request
                             // already carries it.
-                            CoreWebView2Cookie cookie2 = webView3.CoreWebView2.CookieManager.CreateCookie(dataSplit[0], dataSplit[1], domain, "/");
-                            webView3.CoreWebView2.CookieManager.AddOrUpdateCookie(cookie2);
+                            CoreWebView2Cookie cookie = webView1.CoreWebView2.CookieManager.CreateCookie(dataSplit[0], dataSplit[1], domain, "/");
+                            webView1.CoreWebView2.CookieManager.AddOrUpdateCookie(cookie);
 
                             // The stored instance URL is joined to the path without a separator,
                             // so it has to end with "/".
-                            string connectionUrl = string.Format(_jiraInstanceUrl + "secure/CreateSubTaskIssue.jspa?parentIssueId=" + issueSummary);
-                            webView3.CoreWebView2.Navigate(connectionUrl);
+                            string connectionUrl = string.Format(_jiraInstanceUrl + "secure/CreateSubTaskIssue.jspa?parentIssueId=" + parentIssueId);
+                            webView1.CoreWebView2.Navigate(connectionUrl);
                         }
                         else
                         {
@@ -153,7 +153,6 @@ namespace EdgeDialog.Forms
                 }
                 else
                 {
-                    CoreWebView2WebResourceContext enn = new CoreWebView2WebResourceContext();
                     Properties.Settings.Default.JiraInstanceURL = _jiraInstanceUrl;
                     // Encoding.Default is the machine's ANSI code page, so the bytes for non-ASCII
                     // characters in the user name or password depend on that code page.
@@ -161,17 +160,16 @@ namespace EdgeDialog.Forms
                     string authHeader = "Basic " + encodedBasicAuth;
                     //Change Web settings
                     Properties.Settings.Default.JiraAuthorizationBasic = authHeader;
-                    string URL = string.Format(_jiraInstanceUrl + "secure/CreateSubTaskIssue.jspa?parentIssueId=" + issueSummary);
-                    // enn is the enum's default value, All, so every resource type is covered. The
-                    // filter is the exact create URL, so the Authorization header is added only to
-                    // requests for that URL.
-                    webView3.CoreWebView2.AddWebResourceRequestedFilter(URL, enn);
+                    string connectionUrl = string.Format(_jiraInstanceUrl + "secure/CreateSubTaskIssue.jspa?parentIssueId=" + parentIssueId);
+                    // All covers every resource type. The filter is the exact create URL, so the
+                    // Authorization header is added only to requests for that URL.
+                    webView1.CoreWebView2.AddWebResourceRequestedFilter(connectionUrl, CoreWebView2WebResourceContext.All);
 
-                    webView3.CoreWebView2.WebResourceRequested += (object sender, CoreWebView2WebResourceRequestedEventArgs args) =>
+                    webView1.CoreWebView2.WebResourceRequested += (object sender, CoreWebView2WebResourceRequestedEventArgs args) =>
                     {
                         args.Request.Headers.SetHeader("Authorization", authHeader);
                     };
-                    webView3.CoreWebView2.Navigate(URL);
+                    webView1.CoreWebView2.Navigate(connectionUrl);
                 }
             }
             catch(Exception ex)
@@ -210,25 +208,25 @@ namespace EdgeDialog.Forms
             try
             {
                 string jsondata = System.IO.File.ReadAllText(Constants.EmailPath + "\\emailParts.json");
-                EmailParts depJsondata = Newtonsoft.Json.JsonConvert.DeserializeObject<EmailParts>(jsondata);
+                EmailParts emailParts = Newtonsoft.Json.JsonConvert.DeserializeObject<EmailParts>(jsondata);
 
-                if (depJsondata != null)
+                if (emailParts != null)
                 {
-                    emailSubject = depJsondata.subject;
-                    bool isCalendar = depJsondata.isCalendar;
+                    emailSubject = emailParts.subject;
+                    bool isCalendar = emailParts.isCalendar;
 
                     // Calendar items get a " Subject:" line in place of the email header.
                     if (isCalendar == true)
                     {
                         emailBody = " Subject: " + emailSubject + Environment.NewLine;
-                        emailBody += depJsondata.body;
-                        emailBody += depJsondata.timeStamp;
+                        emailBody += emailParts.body;
+                        emailBody += emailParts.timeStamp;
                     }
                     else
                     {
-                        emailBody = depJsondata.header;
-                        emailBody += depJsondata.body;
-                        emailBody += depJsondata.timeStamp;
+                        emailBody = emailParts.header;
+                        emailBody += emailParts.body;
+                        emailBody += emailParts.timeStamp;
                     }
 
 
@@ -257,7 +255,7 @@ namespace EdgeDialog.Forms
                 EdgeLogger.WriteLog(Helpers.ELogLevel.ERROR, "Create SubTask  --> CreateSubTaskIssue_Load : error:" + ex);
             }
 
-            // t is shared. HideLoader runs right after ScrollUp, so the interval ends up at 2000
+            // timer is shared. HideLoader runs right after ScrollUp, so the interval ends up at 2000
             // ms and both tick handlers fire on the same tick.
             ScrollUp();
             HideLoader();
@@ -266,7 +264,7 @@ namespace EdgeDialog.Forms
         /// <summary>
         /// Handles messages posted from the injected checkbox scripts.
         /// </summary>
-        private async void Ping(object sender,
+        private async void webView1_WebMessageReceived(object sender,
             CoreWebView2WebMessageReceivedEventArgs args)
         {
             string message = args.TryGetWebMessageAsString();
@@ -309,41 +307,40 @@ namespace EdgeDialog.Forms
         {
             //remove header,footer,breadcrumbsPanels
             if (_showAttachments)
-                webView3.ExecuteScriptAsync("document.getElementById(\"jira\").style = \"min-width:100%;height:100%;\";");
+                webView1.ExecuteScriptAsync("document.getElementById(\"jira\").style = \"min-width:100%;height:100%;\";");
             else
-                webView3.ExecuteScriptAsync("document.getElementById(\"jira\").style = \"min-width:100%;height:100%;overflow:hidden;\";");
+                webView1.ExecuteScriptAsync("document.getElementById(\"jira\").style = \"min-width:100%;height:100%;overflow:hidden;\";");
 
             // Each ExecuteScriptAsync runs as a separate script. If one element id is missing,
             // that script throws, but the scripts after it still run.
-            webView3.ExecuteScriptAsync("document.getElementById(\"header\").style = \"display:none\";");
-            webView3.ExecuteScriptAsync("document.getElementById(\"footer\").style = \"display:none\";");
-            webView3.ExecuteScriptAsync("document.getElementById(\"issue-create-cancel\").style = \"display:none\";");
-            webView3.ExecuteScriptAsync("document.getElementById(\"issue-create-cancel\").style = \"display:none\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"header\").style = \"display:none\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"footer\").style = \"display:none\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"issue-create-cancel\").style = \"display:none\";");
 
             //implement summery and description by id
-            webView3.ExecuteScriptAsync("document.getElementById(\"summary\").value = \"" + HttpUtility.JavaScriptStringEncode(emailSubject) + "\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"summary\").value = \"" + HttpUtility.JavaScriptStringEncode(emailSubject) + "\";");
             // The description is written 3000 ms after jQuery's ready event, so it replaces
             // whatever the page has put in the field by then. This needs $ to be defined on the
             // page; without it, only this script fails.
-            webView3.ExecuteScriptAsync("function loadDescription() { $(\"#description\").val(\"" + HttpUtility.JavaScriptStringEncode(emailBody) + "\");}$(document).ready(function(){setTimeout(loadDescription, 3000);})");
+            webView1.ExecuteScriptAsync("function loadDescription() { $(\"#description\").val(\"" + HttpUtility.JavaScriptStringEncode(emailBody) + "\");}$(document).ready(function(){setTimeout(loadDescription, 3000);})");
 
-            webView3.ExecuteScriptAsync("document.getElementsByTagName(\"html\")[0].style = \"height:100%\";");
+            webView1.ExecuteScriptAsync("document.getElementsByTagName(\"html\")[0].style = \"height:100%\";");
             //hide span inside header for centerizing form
-            webView3.ExecuteScriptAsync("var auiPageHeader = document.getElementsByClassName(\"aui-page-header\");for (var i = 0; i < auiPageHeader.length; i++){ auiPageHeader[i].style = \"display:none;\"}");
+            webView1.ExecuteScriptAsync("var auiPageHeader = document.getElementsByClassName(\"aui-page-header\");for (var i = 0; i < auiPageHeader.length; i++){ auiPageHeader[i].style = \"display:none;\"}");
 
-            webView3.ExecuteScriptAsync("var slides = document.getElementsByClassName(\"aui-page-header-main\");for (var i = 0; i < slides.length; i++){ slides[i].innerText = \"  \"}");
-            webView3.ExecuteScriptAsync("document.getElementById(\"page\").style = \"background-color: white;height:100%\";");
-            webView3.ExecuteScriptAsync("var slides = document.getElementsByClassName(\"aui-page-panel\");for (var i = 0; i < slides.length; i++){ slides[i].style = \"width:100%;border:none;\";}");
+            webView1.ExecuteScriptAsync("var slides = document.getElementsByClassName(\"aui-page-header-main\");for (var i = 0; i < slides.length; i++){ slides[i].innerText = \"  \"}");
+            webView1.ExecuteScriptAsync("document.getElementById(\"page\").style = \"background-color: white;height:100%\";");
+            webView1.ExecuteScriptAsync("var slides = document.getElementsByClassName(\"aui-page-panel\");for (var i = 0; i < slides.length; i++){ slides[i].style = \"width:100%;border:none;\";}");
 
             //implement create and cancel button
 
-            webView3.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").style = \"background-color: #3b7fc4;color:white;font-weight: 600;border: none;\";");
-            webView3.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").parentElement.parentElement.style = \"position: fixed;height: 42px;bottom: 0;width: 99.9%;z-index: 9999;background-color: #f5f5f5;border: none;border: 1px solid #ccc;margin-left:-3px;left:0;border-radius: 3.01px;margin:0;padding-top: 5px;\";");
-            webView3.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").parentElement.style = \"float:right;margin-right:22px;\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").style = \"background-color: #3b7fc4;color:white;font-weight: 600;border: none;\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").parentElement.parentElement.style = \"position: fixed;height: 42px;bottom: 0;width: 99.9%;z-index: 9999;background-color: #f5f5f5;border: none;border: 1px solid #ccc;margin-left:-3px;left:0;border-radius: 3.01px;margin:0;padding-top: 5px;\";");
+            webView1.ExecuteScriptAsync("document.getElementById(\"subtask-create-details-submit\").parentElement.style = \"float:right;margin-right:22px;\";");
 
-            webView3.ExecuteScriptAsync("var createButton =document.getElementById(\"subtask-create-start-submit\");if (createButton.addEventListener) {createButton.addEventListener(\"click\", createClickFunction, false);} else {createButton.attachEvent('onclick', createClickFunction);}  function createClickFunction(){ window.chrome.webview.postMessage('createClick');}");
+            webView1.ExecuteScriptAsync("var createButton =document.getElementById(\"subtask-create-start-submit\");if (createButton.addEventListener) {createButton.addEventListener(\"click\", createClickFunction, false);} else {createButton.attachEvent('onclick', createClickFunction);}  function createClickFunction(){ window.chrome.webview.postMessage('createClick');}");
 
-            webView3.ExecuteScriptAsync("var createSubTask =document.getElementById(\"subtask-create-details-submit\");if (createSubTask.addEventListener) {createSubTask.addEventListener(\"click\", createSubTaskClickFunction, false);} else {createSubTask.attachEvent('onclick', createSubTaskClickFunction);}  function createSubTaskClickFunction(){ window.chrome.webview.postMessage('createSubClick');}");
+            webView1.ExecuteScriptAsync("var createSubTask =document.getElementById(\"subtask-create-details-submit\");if (createSubTask.addEventListener) {createSubTask.addEventListener(\"click\", createSubTaskClickFunction, false);} else {createSubTask.attachEvent('onclick', createSubTaskClickFunction);}  function createSubTaskClickFunction(){ window.chrome.webview.postMessage('createSubClick');}");
         }
 
         private void DrawEmailAsAttachments()
@@ -354,7 +351,7 @@ namespace EdgeDialog.Forms
                 string[] files = Directory.GetFiles(emailsAsMsg);
                 if (files.Length > 0)
                 {
-                    string inline = string.Empty;
+                    string html = string.Empty;
                     string emailAsAttachHtml = "<label>Emails as Attachments</label><div style=\"padding:2px;width:500px;max-height:100px;overflow: auto;border: 1px solid #ccc;border-radius: 3.01px;\" >";
                     for (int i = 0; i < files.Length; i++)
                     {
@@ -364,14 +361,14 @@ namespace EdgeDialog.Forms
                         // look the box up by that id. A name that appears in more than one of the
                         // three folders therefore maps to whichever element getElementById finds
                         // first.
-                        inline += "<div class=\"checkbox\" style=\"display:flex;\"><input checked=\"\" class=\"checkbox\" onClick=\"ClickEmaiAsAttach()\" type=\"checkbox\" name=\"" + fileName + "\" id=\"" + fileName + "\"><label for=\"" + fileName + "\">" + fileName + "  </label><a class=\"lnkAddlinks\" name=\"" + fileName + "\" title=\"Insert as link\"><span style=\"color:black;cursor:pointer;display:none;\" class=\"aui-icon aui-icon-small aui-iconfont-link\">Attachment</span></a></div>";
+                        html += "<div class=\"checkbox\" style=\"display:flex;\"><input checked=\"\" class=\"checkbox\" onClick=\"ClickEmaiAsAttach()\" type=\"checkbox\" name=\"" + fileName + "\" id=\"" + fileName + "\"><label for=\"" + fileName + "\">" + fileName + "  </label><a class=\"lnkAddlinks\" name=\"" + fileName + "\" title=\"Insert as link\"><span style=\"color:black;cursor:pointer;display:none;\" class=\"aui-icon aui-icon-small aui-iconfont-link\">Attachment</span></a></div>";
                     }
-                    emailAsAttachHtml += inline;
+                    emailAsAttachHtml += html;
 
                     // Each Draw method inserts its block directly after the issue-type field
                     // group. The block drawn last ends up on top, so the on-page order is the
                     // reverse of the call order in DOMContentLoaded.
-                    webView3.ExecuteScriptAsync("function ClickEmaiAsAttach(){ window.chrome.webview.postMessage(\"emailAsAttachment\"); return true;}var firstFieldGroup = document.getElementById(\"subtask-create-details-issue-type\");var includeEmailAttachmentCheckbox = document.createElement(\"div\");includeEmailAttachmentCheckbox.setAttribute(\"class\",\"field-group\");includeEmailAttachmentCheckbox.innerHTML = \"" + HttpUtility.JavaScriptStringEncode(emailAsAttachHtml) + "\";firstFieldGroup.parentNode.parentNode.insertBefore(includeEmailAttachmentCheckbox, firstFieldGroup.parentNode.nextSibling); ");
+                    webView1.ExecuteScriptAsync("function ClickEmaiAsAttach(){ window.chrome.webview.postMessage(\"emailAsAttachment\"); return true;}var firstFieldGroup = document.getElementById(\"subtask-create-details-issue-type\");var includeEmailAttachmentCheckbox = document.createElement(\"div\");includeEmailAttachmentCheckbox.setAttribute(\"class\",\"field-group\");includeEmailAttachmentCheckbox.innerHTML = \"" + HttpUtility.JavaScriptStringEncode(emailAsAttachHtml) + "\";firstFieldGroup.parentNode.parentNode.insertBefore(includeEmailAttachmentCheckbox, firstFieldGroup.parentNode.nextSibling); ");
                 }
             }
         }
@@ -393,7 +390,7 @@ namespace EdgeDialog.Forms
                     }
                     emailInlineHtml = emailInlineHtml + inline + "</div>";
 
-                    webView3.ExecuteScriptAsync("function ClickInlineAttachments(){ window.chrome.webview.postMessage(\"inlineAttachments\"); return true;}var firstFieldGroup = document.getElementById(\"subtask-create-details-issue-type\");var includeEmailAttachmentCheckbox = document.createElement(\"div\");includeEmailAttachmentCheckbox.setAttribute(\"class\",\"field-group\");includeEmailAttachmentCheckbox.innerHTML = \"" + HttpUtility.JavaScriptStringEncode(emailInlineHtml) + "\";firstFieldGroup.parentNode.parentNode.insertBefore(includeEmailAttachmentCheckbox, firstFieldGroup.parentNode.nextSibling); ");
+                    webView1.ExecuteScriptAsync("function ClickInlineAttachments(){ window.chrome.webview.postMessage(\"inlineAttachments\"); return true;}var firstFieldGroup = document.getElementById(\"subtask-create-details-issue-type\");var includeEmailAttachmentCheckbox = document.createElement(\"div\");includeEmailAttachmentCheckbox.setAttribute(\"class\",\"field-group\");includeEmailAttachmentCheckbox.innerHTML = \"" + HttpUtility.JavaScriptStringEncode(emailInlineHtml) + "\";firstFieldGroup.parentNode.parentNode.insertBefore(includeEmailAttachmentCheckbox, firstFieldGroup.parentNode.nextSibling); ");
                 }
 
             }
@@ -416,7 +413,7 @@ namespace EdgeDialog.Forms
                     }
                     emailAttachmentsHtml = emailAttachmentsHtml + html + "</div>";
 
-                    webView3.ExecuteScriptAsync("function ClickEmailAttachments(){ window.chrome.webview.postMessage(\"emailAttachments\"); return true;}var firstFieldGroup = document.getElementById(\"subtask-create-details-issue-type\");var includeEmailAttachmentCheckbox = document.createElement(\"div\");includeEmailAttachmentCheckbox.setAttribute(\"class\",\"field-group\");includeEmailAttachmentCheckbox.innerHTML = \"" + HttpUtility.JavaScriptStringEncode(emailAttachmentsHtml) + "\";firstFieldGroup.parentNode.parentNode.insertBefore(includeEmailAttachmentCheckbox, firstFieldGroup.parentNode.nextSibling); ");
+                    webView1.ExecuteScriptAsync("function ClickEmailAttachments(){ window.chrome.webview.postMessage(\"emailAttachments\"); return true;}var firstFieldGroup = document.getElementById(\"subtask-create-details-issue-type\");var includeEmailAttachmentCheckbox = document.createElement(\"div\");includeEmailAttachmentCheckbox.setAttribute(\"class\",\"field-group\");includeEmailAttachmentCheckbox.innerHTML = \"" + HttpUtility.JavaScriptStringEncode(emailAttachmentsHtml) + "\";firstFieldGroup.parentNode.parentNode.insertBefore(includeEmailAttachmentCheckbox, firstFieldGroup.parentNode.nextSibling); ");
                 }
             }
         }
@@ -433,7 +430,7 @@ namespace EdgeDialog.Forms
                         var attachName = Path.GetFileName(file);
                         // The file name is JavaScript-string encoded so quotes in the name stay
                         // inside the id literal.
-                        var checkBoxValue = await webView3.ExecuteScriptAsync("document.getElementById('" + HttpUtility.JavaScriptStringEncode(attachName) + "').checked.toString();");
+                        var checkBoxValue = await webView1.ExecuteScriptAsync("document.getElementById('" + HttpUtility.JavaScriptStringEncode(attachName) + "').checked.toString();");
                         if (checkBoxValue.Contains("true"))
                         {
                             _inlineImages.Add(file);
@@ -457,7 +454,7 @@ namespace EdgeDialog.Forms
                         // ExecuteScriptAsync returns the script result JSON-encoded, so a checked
                         // box comes back as "\"true\"" with the quotes included; Contains("true")
                         // matches that, while an equality test against "true" would not.
-                        var checkBoxValue = await webView3.ExecuteScriptAsync("document.getElementById('" + HttpUtility.JavaScriptStringEncode(attachName) + "').checked.toString();");
+                        var checkBoxValue = await webView1.ExecuteScriptAsync("document.getElementById('" + HttpUtility.JavaScriptStringEncode(attachName) + "').checked.toString();");
                         if (checkBoxValue.Contains("true"))
                         {
                             _emails.Add(file);
@@ -484,7 +481,7 @@ namespace EdgeDialog.Forms
                     foreach (string file in files)
                     {
                         var attachName = Path.GetFileName(file);
-                        var checkBoxValue = await webView3.ExecuteScriptAsync("document.getElementById('" + HttpUtility.JavaScriptStringEncode(attachName) + "').checked.toString();");
+                        var checkBoxValue = await webView1.ExecuteScriptAsync("document.getElementById('" + HttpUtility.JavaScriptStringEncode(attachName) + "').checked.toString();");
                         if (checkBoxValue.Contains("true"))
                         {
                             _emailAsAttachment.Add(file);
@@ -520,7 +517,7 @@ namespace EdgeDialog.Forms
         {
             try
             {
-                string urlNavigated = webView3.Source.AbsoluteUri;
+                string urlNavigated = webView1.Source.AbsoluteUri;
                 // Dispatch on the URL the view landed on. about:blank or an "issuetype" URL only
                 // refreshes the checkbox selections. The sub-task page without parentIssueId gets
                 // a larger window. A "browse/" URL means the issue exists.
@@ -537,7 +534,7 @@ namespace EdgeDialog.Forms
                     {
                         // The last path segment is the new issue key, e.g. ".../browse/ABC-12"
                         // gives "ABC-12".
-                        string IssueID = urlNavigated.Split('/').Last();
+                        string issueKey = urlNavigated.Split('/').Last();
 
                         // Attachments are gathered and uploaded before the form closes, because
                         // they are read from this form's lists and the upload URL needs the new
@@ -546,9 +543,9 @@ namespace EdgeDialog.Forms
                         string[] filesToUpload = _emailAttachmentsToUpload.ToArray();
 
                         //wrapping attachment task into task branch
-                        await TaskUploadAttachment(IssueID, filesToUpload);
+                        await TaskUploadAttachment(issueKey, filesToUpload);
 
-                        EdgeHelpers.saveAlertData("create", IssueID, Properties.Settings.Default.JiraInstanceURL, null);
+                        EdgeHelpers.saveAlertData("create", issueKey, Properties.Settings.Default.JiraInstanceURL, null);
                         this.Close();
                         EdgeHelpers.openAlertDialog();
                     }
@@ -568,28 +565,28 @@ namespace EdgeDialog.Forms
             HideLoader();
         }
 
-        public async Task TaskUploadAttachment(string IssueID, string[] filesToUpload)
+        public async Task TaskUploadAttachment(string issueKey, string[] filesToUpload)
         {
             // The upload runs on the thread pool so the UI thread stays responsive. The endpoint
             // is the instance URL + the JiraAPI2 setting + "issue/{key}/attachments".
-            await Task.Run(() => AttachmentClass.UploadAttachments(_jiraInstanceUrl + Properties.Settings.Default.JiraAPI2 + "issue/" + IssueID + "/attachments", filesToUpload));
+            await Task.Run(() => AttachmentClass.UploadAttachments(_jiraInstanceUrl + Properties.Settings.Default.JiraAPI2 + "issue/" + issueKey + "/attachments", filesToUpload));
         }
 
         public void ScrollUp()
         {
             //Add Interval and Tick
-            t.Interval = 1000;
-            t.Tick -= new EventHandler(timer_Tick);
-            t.Tick += new EventHandler(timer_Tick);
-            t.Start();
+            timer.Interval = 1000;
+            timer.Tick -= new EventHandler(timer_Tick);
+            timer.Tick += new EventHandler(timer_Tick);
+            timer.Start();
         }
 
         public void HideLoader()
         {
-            t.Interval = 2000;
-            t.Tick -= new EventHandler(timer_HideLoader);
-            t.Tick += new EventHandler(timer_HideLoader);
-            t.Start();
+            timer.Interval = 2000;
+            timer.Tick -= new EventHandler(timer_HideLoader);
+            timer.Tick += new EventHandler(timer_HideLoader);
+            timer.Start();
         }
 
         private void timer_HideLoader(object sender, EventArgs e)
@@ -597,12 +594,12 @@ namespace EdgeDialog.Forms
             try
             {
                 this.panel1.Visible = false;
-                t.Stop();
+                timer.Stop();
             }
             catch (Exception ex)
             {
                 EdgeLogger.WriteLog(Helpers.ELogLevel.ERROR, "Create SubTask  --> timer_HideLoader : error:" + ex);
-                t.Stop();
+                timer.Stop();
             }
         }
 
@@ -610,13 +607,13 @@ namespace EdgeDialog.Forms
         {
             try
             {
-                await webView3.ExecuteScriptAsync("$(window).scrollTop(0);");
-                t.Stop();
+                await webView1.ExecuteScriptAsync("$(window).scrollTop(0);");
+                timer.Stop();
             }
             catch (Exception ex)
             {
                 EdgeLogger.WriteLog(Helpers.ELogLevel.ERROR, "Create SubTask  --> NavigationCompletedAsync : error:" + ex);
-                t.Stop();
+                timer.Stop();
             }
         }
     }
