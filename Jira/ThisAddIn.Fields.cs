@@ -124,7 +124,7 @@ namespace Jira
         static Office.CommandBarPopup newMenuBar;
         static Office.CommandBarButton btncreatenew, btncreatefromEmail, btnCreateSubTask, btnComment, btnupdate, btnOpenIssue,
             btnRemoveLinkIssue, btnsetup, btnpreferences, btncheckupdates, btngotojira, btnAbout;
-        static Office.CommandBarButton RCbuttonTwo, RCbtnComment, RCbuttonOne, RCbtnOpenIssue, RCbtnRemoveLinkIssue;
+        static Office.CommandBarButton RCbtnCreateFromEmail, RCbtnComment, RCbtnUpdate, RCbtnOpenIssue, RCbtnRemoveLinkIssue;
 
         Helpers helpers = new Helpers();
 

@@ -992,18 +992,18 @@ namespace Jira
                     ppPopup.Caption = "JIRA";
 
                     //btn add issue from email 
-                    RCbuttonTwo = (Office.CommandBarButton)
+                    RCbtnCreateFromEmail = (Office.CommandBarButton)
                      ppPopup.Controls.Add(
                          Office.MsoControlType.msoControlButton,
                            Globals.ThisAddIn.missing,
                              Globals.ThisAddIn.missing, 1, true);
-                    RCbuttonTwo.Style =
+                    RCbtnCreateFromEmail.Style =
                        Office.MsoButtonStyle.msoButtonIconAndCaption;
-                    RCbuttonTwo.Caption = lang.get("issue");
-                    RCbuttonTwo.Picture = getImage("addissue");
-                    RCbuttonTwo.Tag = "addissuefromemail";
-                    RCbuttonTwo.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btncreatefromEmail_Click);
-                    RCbuttonTwo.Enabled = GetEnabled();
+                    RCbtnCreateFromEmail.Caption = lang.get("issue");
+                    RCbtnCreateFromEmail.Picture = getImage("addissue");
+                    RCbtnCreateFromEmail.Tag = "addissuefromemail";
+                    RCbtnCreateFromEmail.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btncreatefromEmail_Click);
+                    RCbtnCreateFromEmail.Enabled = GetEnabled();
 
                     RCbtnComment = (Office.CommandBarButton)
                     ppPopup.Controls.Add(
@@ -1021,18 +1021,18 @@ namespace Jira
 
                     // Update issue
 
-                    RCbuttonOne = (Office.CommandBarButton)
+                    RCbtnUpdate = (Office.CommandBarButton)
                      ppPopup.Controls.Add(
                          Office.MsoControlType.msoControlButton,
                             Globals.ThisAddIn.missing,
                                  Globals.ThisAddIn.missing, 3, true);
-                    RCbuttonOne.Style =
+                    RCbtnUpdate.Style =
                        Office.MsoButtonStyle.msoButtonIconAndCaption;
-                    RCbuttonOne.Caption = lang.get("UpdateIssue");
-                    RCbuttonOne.Picture = getImage("upload");
-                    RCbuttonOne.Tag = "upload";
-                    RCbuttonOne.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnupdate_Click);
-                    RCbuttonOne.Enabled = GetEnabled();
+                    RCbtnUpdate.Caption = lang.get("UpdateIssue");
+                    RCbtnUpdate.Picture = getImage("upload");
+                    RCbtnUpdate.Tag = "upload";
+                    RCbtnUpdate.Click += new Office._CommandBarButtonEvents_ClickEventHandler(btnupdate_Click);
+                    RCbtnUpdate.Enabled = GetEnabled();
 
                     RCbtnOpenIssue = (Office.CommandBarButton)
                       ppPopup.Controls.Add(
