@@ -38,9 +38,9 @@ namespace Jira
                 // ActiveExplorer() returns null when Outlook has no explorer window. In that case
                 // this line throws, and the catch below shows the message instead of stopping the
                 // add-in.
-                Office.CommandBar activeInspectorMenuBar = Globals.ThisAddIn.Application.ActiveExplorer().CommandBars.ActiveMenuBar;
+                Office.CommandBar activeExplorerMenuBar = Globals.ThisAddIn.Application.ActiveExplorer().CommandBars.ActiveMenuBar;
 
-                Office.CommandBarPopup menuPopup = (Office.CommandBarPopup)activeInspectorMenuBar.FindControl(
+                Office.CommandBarPopup menuPopup = (Office.CommandBarPopup)activeExplorerMenuBar.FindControl(
                                     Office.MsoControlType.msoControlPopup, Globals.ThisAddIn.missing, menuTag, true, true);
 
                 if (menuPopup != null)
